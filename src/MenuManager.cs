@@ -75,7 +75,7 @@ public class MenuManager : MonoBehaviour {
 		money = PlayerPrefs.GetInt("money", 0);
 		// Writing the value back creates the key with 0 on first launch.
 		PlayerPrefs.SetInt("money", money);
-		modelId = selectedLevel = PlayerPrefs.GetInt("modelId");
+		modelId = selectedModel = PlayerPrefs.GetInt("modelId");
 		// Level defaults to 1, the lower end of the 1–10 range.
 		selectedLevel = PlayerPrefs.GetInt("level", 1);
 
