@@ -181,8 +181,9 @@ public class GameManager : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-		// Progress is a fraction of the race length chosen by idDistance.
-		disTraveled.value = player.distanceTravelled / disRaces[idDistance];
+		// Progress is a fraction of the race length chosen by idDistance, an obstacle race's own
+		// length when it has obstacles.
+		disTraveled.value = player.distanceTravelled / (isRaceWithObstcls ? disRacesWithObstcls : disRaces)[idDistance];
 		// Truncates to one decimal place, so 7.86 shows as "7.8 m/s".
 		speedText.text = ((int) (player.dash * 10) / 10f).ToString() + " m/s";
 		staminaBar.fillAmount = player.staminaCurrent / player.staminaMax;

@@ -74,7 +74,7 @@ public class PlayerController : MonoBehaviour
 		transform.position = Vector3.MoveTowards(transform.position, wayPoints[wayPointId].position, step);
 		if(transform.position == wayPoints[wayPointId].position && wayPointId < wayPoints.Length - 1) wayPointId++;
 
-		if(distanceTravelled >= race.disRaces[race.idDistance])
+		if(distanceTravelled >= (race.isRaceWithObstcls ? race.disRacesWithObstcls : race.disRaces)[race.idDistance])
 		{
 			phase = RunPhase.Stop;
 			attention = march = false;
