@@ -193,7 +193,7 @@ public class GameManager : MonoBehaviour
 			if (startTimer > 0)
 			{
 				startTimerText.text = ((int) (startTimer * 10) / 10f).ToString();
-				startTimer -= Time.deltaTime;;
+				startTimer -= Time.deltaTime;
 			}
 			// Windows while counting down: above 3 the button is locked; 3 to 1.5 red; 1.5 to 1
 			// green and bots get attention; 1 to 0.02 the player is forced into Attention; below
