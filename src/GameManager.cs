@@ -131,32 +131,28 @@ public class GameManager : MonoBehaviour
 			int v = missionLevel;
 			do
 			{
-				var randVal = UnityEngine.Random.Range(-1, 1);
-				v += randVal;
+				v += UnityEngine.Random.Range(-1, 1);
 			} while (v < 0);
 			
 			runner.dashLevel = v;
 			v = missionLevel;
 			do
 			{
-				var randVal = UnityEngine.Random.Range(-1, 1);
-				v += randVal;
+				v += UnityEngine.Random.Range(-1, 1);
 			} while (v < 0);
 			
 			runner.staminaLevel = v;
 			v = missionLevel;
 			do
 			{
-				var randVal = UnityEngine.Random.Range(-1, 1);
-				v += randVal;
+				v += UnityEngine.Random.Range(-1, 1);
 			} while (v < 0);
 			
 			runner.speedLevel = v;
 			v = missionLevel;
 			do
 			{
-				var randVal = UnityEngine.Random.Range(-1, 1);
-				v += randVal;
+				v += UnityEngine.Random.Range(-1, 1);
 			} while (v < 0);
 			
 			runner.jumpSpeedLevel = v;
