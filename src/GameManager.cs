@@ -128,34 +128,34 @@ public class GameManager : MonoBehaviour
 		{
 			// For a mission level of 1 or more, one pass gives the level or one less, since the
 			// integer Random.Range excludes its upper bound.
-			int v = missionLevel;
+			int level = missionLevel;
 			do
 			{
-				v += UnityEngine.Random.Range(-1, 1);
-			} while (v < 0);
+				level += UnityEngine.Random.Range(-1, 1);
+			} while (level < 0);
 			
-			runner.dashLevel = v;
-			v = missionLevel;
+			runner.dashLevel = level;
+			level = missionLevel;
 			do
 			{
-				v += UnityEngine.Random.Range(-1, 1);
-			} while (v < 0);
+				level += UnityEngine.Random.Range(-1, 1);
+			} while (level < 0);
 			
-			runner.staminaLevel = v;
-			v = missionLevel;
+			runner.staminaLevel = level;
+			level = missionLevel;
 			do
 			{
-				v += UnityEngine.Random.Range(-1, 1);
-			} while (v < 0);
+				level += UnityEngine.Random.Range(-1, 1);
+			} while (level < 0);
 			
-			runner.speedLevel = v;
-			v = missionLevel;
+			runner.speedLevel = level;
+			level = missionLevel;
 			do
 			{
-				v += UnityEngine.Random.Range(-1, 1);
-			} while (v < 0);
+				level += UnityEngine.Random.Range(-1, 1);
+			} while (level < 0);
 			
-			runner.jumpSpeedLevel = v;
+			runner.jumpSpeedLevel = level;
 		}
 		// Saved per-model upgrades replace the random levels for the player; jumpSpeedLevel keeps
 		// its random value.
